@@ -8,7 +8,6 @@ using System.Windows.Input;
 using RSG.Editor;
 using RSG.Editor.Controls;
 using RSG.Editor.Controls.Commands;
-using RSG.Editor.Controls.Helpers.Commands;
 
 namespace SelbeVan
 {
