@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Xml.Linq;
 
 namespace SelbeVan.Tests
 {
@@ -22,6 +23,23 @@ namespace SelbeVan.Tests
         /// What the generator printed; the cache is written on first use.
         /// </summary>
         public static string Output { get { return output.Value; } }
+
+        /// <summary>
+        /// Fills the name lists from the cache as MainVM.LoadXMLs does, and returns its hierarchy.
+        /// </summary>
+        public static XDocument Load()
+        {
+            string output = Output;
+            IndexedItems.SceneXMLs = IndexedItems.XML_To_List(CacheFolder + "SceneXmls.xml");
+            IndexedItems.Containers = IndexedItems.XML_To_List(CacheFolder + "Containers.xml");
+            IndexedItems.RsRefs = IndexedItems.XML_To_List(CacheFolder + "RsRefs.xml");
+            IndexedItems.Meshs = IndexedItems.XML_To_List(CacheFolder + "Meshs.xml");
+            IndexedItems.Milos = IndexedItems.XML_To_List(CacheFolder + "Milos.xml");
+            IndexedItems.MiloRooms = IndexedItems.XML_To_List(CacheFolder + "MiloRooms.xml");
+            IndexedItems.Particles = IndexedItems.XML_To_List(CacheFolder + "Particles.xml");
+            IndexedItems.IPLGroups = IndexedItems.XML_To_List(CacheFolder + "IPLGroups.xml");
+            return XDocument.Load(CacheFolder + "Hierarchy.xml");
+        }
 
         private static string RsRef(string objectName, string attributes, string position)
         {

@@ -236,9 +236,9 @@ namespace SelbeVan
             this.DataFolder = pmi.Data;
             this.SourceFolder = pmi.Source;
 
-            // The project is only marked as set after its cache has been loaded. If the user
-            // declines to generate a cache, the previous IsProjectSet and status values stay as
-            // they were.
+            // The project is marked as set once its cache is loaded, or once the generator has
+            // been started for it. If the user declines to generate a cache, the previous
+            // IsProjectSet and status values stay as they were.
             if (this.IsXmlValid())
             {
                 this.LoadXMLs();
@@ -253,10 +253,12 @@ namespace SelbeVan
         /// </summary>
         private void GetCacheDate()
         {
-            // The file is loaded again here, separately from Hierarchy. If the root has no "date"
-            // attribute, the status shows unknown.
-            XDocument xd = XDocument.Load(this.CacheFolder + "Hierarchy.xml");
-            if (xd.Root.Attribute("date") != null)
+            // The file is loaded again here, separately from Hierarchy. If it is missing, as while
+            // the generator is still writing the cache, or the root has no "date" attribute, the
+            // status shows unknown.
+            String hierarchyFile = this.CacheFolder + "Hierarchy.xml";
+            XDocument xd = File.Exists(hierarchyFile) ? XDocument.Load(hierarchyFile) : null;
+            if (xd != null && xd.Root.Attribute("date") != null)
             {
                 String cacheAt = xd.Root.Attribute("date").Value;  //Example: 2012 01 09 12 56
                 // The date must match "yyyy MM dd HH mm" exactly, or ParseExact throws.
