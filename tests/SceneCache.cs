@@ -29,7 +29,7 @@ namespace SelbeVan.Tests
         /// </summary>
         public static XDocument Load()
         {
-            string output = Output;
+            _ = Output; // writes the cache on first use
             IndexedItems.SceneXMLs = IndexedItems.XML_To_List(CacheFolder + "SceneXmls.xml");
             IndexedItems.Containers = IndexedItems.XML_To_List(CacheFolder + "Containers.xml");
             IndexedItems.RsRefs = IndexedItems.XML_To_List(CacheFolder + "RsRefs.xml");

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -27,8 +28,8 @@ namespace SelbeVan.Tests
 
             // Files are named relative to the source folder; the ids follow their order.
             string[] sceneXmls = Names("SceneXmls.xml");
-            XElement town = project.Elements("SceneXML").Single(x => x.Attribute("id").Value == System.Array.IndexOf(sceneXmls, "town.xml").ToString());
-            XElement house = project.Elements("SceneXML").Single(x => x.Attribute("id").Value == System.Array.IndexOf(sceneXmls, "interiors/house.xml").ToString());
+            XElement town = project.Elements("SceneXML").Single(x => x.Attribute("id").Value == Array.IndexOf(sceneXmls, "town.xml").ToString());
+            XElement house = project.Elements("SceneXML").Single(x => x.Attribute("id").Value == Array.IndexOf(sceneXmls, "interiors/house.xml").ToString());
 
             XElement grouped = town.Element("Container").Element("IPLGroup").Element("RsRef").Element("Instance");
             Assert.Equal(new[] { "1.23", "2.5", "-3.46" }, new[] { "x", "y", "z" }.Select(a => grouped.Attribute(a).Value));

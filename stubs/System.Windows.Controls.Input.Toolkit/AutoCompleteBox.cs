@@ -23,7 +23,7 @@ namespace System.Windows.Controls
         {
             string typed = this.Text ?? "";
             this.Items.Filter = item => item.ToString().StartsWith(typed, StringComparison.OrdinalIgnoreCase);
-            this.IsDropDownOpen = typed.Length > 0 && !this.Items.IsEmpty && !typed.Equals(this.SelectedItem);
+            this.IsDropDownOpen = this.IsKeyboardFocusWithin && typed.Length > 0 && !this.Items.IsEmpty && !typed.Equals(this.SelectedItem);
         }
     }
 }
