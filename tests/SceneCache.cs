@@ -72,15 +72,15 @@ namespace SelbeVan.Tests
 
         public static string Run(params string[] args)
         {
-            string stubs = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(stubs, "stubs", "p4")))
-                stubs = Path.GetDirectoryName(stubs.TrimEnd('/'));
+            string root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "stubs", "p4")))
+                root = Path.GetDirectoryName(root.TrimEnd('/'));
 
             ProcessStartInfo info = new ProcessStartInfo("mono");
             info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "SceneXmlCache.exe"));
             foreach (string arg in args)
                 info.ArgumentList.Add(arg);
-            info.Environment["PATH"] = Path.Combine(stubs, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH");
+            info.Environment["PATH"] = Path.Combine(root, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH");
             info.RedirectStandardInput = true;
             info.RedirectStandardOutput = true;
             using (Process process = Process.Start(info))
