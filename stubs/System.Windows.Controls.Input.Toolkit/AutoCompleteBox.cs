@@ -7,7 +7,8 @@ namespace System.Windows.Controls
     /// <summary>
     /// As the user types, the drop-down offers the items that start with the typed text, case
     /// ignored; picking one sets Text. The text is never filled in by itself, because a search
-    /// may be for part of a name.
+    /// may be for part of a name. A selection that is cleared, by the filter or by a new
+    /// ItemsSource, leaves Text as it is.
     /// </summary>
     public class AutoCompleteBox : ComboBox
     {
@@ -17,6 +18,11 @@ namespace System.Windows.Controls
             this.IsTextSearchEnabled = false;
             this.StaysOpenOnEdit = true;
             this.AddHandler(TextBoxBase.TextChangedEvent, new TextChangedEventHandler(this.OnTextChanged));
+        }
+
+        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        {
+            if (this.SelectedItem != null) base.OnSelectionChanged(e);
         }
 
         private void OnTextChanged(object sender, TextChangedEventArgs e)
