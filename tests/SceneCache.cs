@@ -7,8 +7,8 @@ namespace SelbeVan.Tests
 {
     /// <summary>
     /// A folder of scene XML files made for the tests, and the cache that SceneXmlCache.exe writes
-    /// from it, run as a user runs it: under Mono, with stubs/ first on PATH and a key press before
-    /// and after.
+    /// from it, run as a user runs it: under Mono and a German locale, with stubs/ first on PATH
+    /// and a key press before and after.
     /// </summary>
     public static class SceneCache
     {
@@ -60,6 +60,8 @@ namespace SelbeVan.Tests
             File.WriteAllText(DataFolder + "interiors/house.xml",
                 "<scene><objects><object class=\"gta_milo\" name=\"house_int\"><children>" +
                 "<object class=\"gtamloroom\" name=\"kitchen\"><children>" +
+                "<object class=\"rsn_particle\" name=\"p\"><attributes><attribute name=\"Particle Name\" value=\"fx_smoke\"/></attributes>" +
+                "<transform><object><position x=\"2\" y=\"2\" z=\"2\"/></object></transform></object>" +
                 RsRef("prop_barrel", "", "x=\"5\" y=\"6\" z=\"7\"") +
                 "</children></object></children></object>" +
                 "<object class=\"editable_poly\" name=\"rock_mesh\"><attributes/><children>" +
@@ -80,6 +82,8 @@ namespace SelbeVan.Tests
             info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "SceneXmlCache.exe"));
             foreach (string arg in args)
                 info.ArgumentList.Add(arg);
+            // A comma-decimal locale, in which the scene files' "1.5" must still read as 1.5.
+            info.Environment["LC_ALL"] = "de_DE.UTF-8";
             info.Environment["PATH"] = Path.Combine(root, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH");
             info.RedirectStandardInput = true;
             info.RedirectStandardOutput = true;

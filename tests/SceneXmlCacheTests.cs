@@ -36,6 +36,9 @@ namespace SelbeVan.Tests
             Assert.Equal("1", town.Element("Container").Elements("RsRef").Single().Attribute("id").Value);
             Assert.Equal("0", house.Element("Milo").Element("MiloRoom").Element("RsRef").Attribute("id").Value);
             Assert.NotNull(house.Element("Mesh").Element("Particle").Element("Instance"));
+            // A particle in a room is recorded under the room only, not again under its interior.
+            Assert.Empty(house.Element("Milo").Elements("Particle"));
+            Assert.Single(house.Element("Milo").Element("MiloRoom").Element("Particle").Elements("Instance"));
 
             // prop_barrel is used twice and has one id; the "Dont Export" reference is absent.
             Assert.Equal(new[] { "prop_barrel", "prop_crate" }, Names("RsRefs.xml"));

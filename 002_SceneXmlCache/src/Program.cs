@@ -5,6 +5,7 @@ using System.Xml.Linq;
 using System.Linq;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 
 namespace SceneXmlCache
 {
@@ -185,15 +186,15 @@ namespace SceneXmlCache
                 {
                     Console.WriteLine("4. P4 Adding Files...                       \n" +
                                       "                                                                ");
-                    p4_addCache();
+                    bool submitted = p4_addCache();
 
                     Console.SetCursorPosition(0, 7);
-                    Console.WriteLine("4. P4 Adding Files : Complete.                            ");
+                    Console.WriteLine("4. P4 Adding Files : " + (submitted ? "Complete." : "Failed, check P4.") + "                            ");
                 }
 
                 sw.Stop();
                 TimeSpan ts = TimeSpan.FromMilliseconds(sw.ElapsedMilliseconds);
-                Console.WriteLine("------------------------------------------------\nComplete : " + String.Format("{0:D2} Min {1:D2} Sec", ts.Minutes, ts.Seconds) + ".\n");
+                Console.WriteLine("------------------------------------------------\nComplete : " + String.Format("{0:D2} Min {1:D2} Sec", (int)ts.TotalMinutes, ts.Seconds) + ".\n");
                 if (badFiles.Count == 0)
                 {
                     Console.WriteLine("There were no errors :)");
@@ -240,10 +241,9 @@ namespace SceneXmlCache
         }
 
         /// <summary>
-        /// Blocks until p4 exits. Its exit code and output are not checked, so a failed sync, edit
-        /// or submit goes unnoticed.
+        /// Blocks until p4 exits and returns whether it exited with 0. Its output is not read.
         /// </summary>
-        static void p4_CMD(string cmd, string arg)
+        static bool p4_CMD(string cmd, string arg)
         {
             Process p4 = new Process();
             p4.StartInfo.FileName = "p4";
@@ -252,7 +252,9 @@ namespace SceneXmlCache
             p4.StartInfo.CreateNoWindow = true;
             p4.Start();
             p4.WaitForExit();
+            bool succeeded = p4.ExitCode == 0;
             p4.Close();
+            return succeeded;
         }
 
         static void p4_get_files(string dir)
@@ -276,15 +278,18 @@ namespace SceneXmlCache
 
         /// <summary>
         /// Each file gets its own add and submit, so one run can make up to nine changelists.
+        /// Returns whether every submit succeeded; a failed add makes its submit fail too.
         /// </summary>
-        static void p4_addCache()
+        static bool p4_addCache()
         {
+            bool submitted = true;
             string[] xmls = new string[] { "Hierarchy", "SceneXmls", "Containers", "RsRefs", "Meshs", "Milos", "MiloRooms", "IPLGroups", "Particles" };
             foreach (string xml in xmls)
             {
                 p4_CMD("add", QuoteArg(CacheFolder + xml + ".xml"));
-                p4_CMD("submit", "-d \"SceneXmlCache AutoSubmit\" " + QuoteArg(CacheFolder + xml + ".xml"));
+                submitted &= p4_CMD("submit", "-d \"SceneXmlCache AutoSubmit\" " + QuoteArg(CacheFolder + xml + ".xml"));
             }
+            return submitted;
         }
 
         /// <summary>
@@ -362,12 +367,12 @@ namespace SceneXmlCache
             XElement xe_inst = new XElement("Instance");
             xe_currentHierarchy.Add(xe_inst);
 
-            // Throws if the source object has no transform/object/position element; float.Parse
-            // uses the current culture, so a comma-decimal locale misreads "1.5".
+            // Throws if the source object has no transform/object/position element. The scene
+            // files write "1.5" whatever the locale, so the invariant culture reads them.
             XElement xe_pos = xe_source.Element("transform").Element("object").Element("position");
-            xe_inst.SetAttributeValue("x", Math.Round(float.Parse(xe_pos.Attribute("x").Value), 2));
-            xe_inst.SetAttributeValue("y", Math.Round(float.Parse(xe_pos.Attribute("y").Value), 2));
-            xe_inst.SetAttributeValue("z", Math.Round(float.Parse(xe_pos.Attribute("z").Value), 2));
+            xe_inst.SetAttributeValue("x", Math.Round(float.Parse(xe_pos.Attribute("x").Value, CultureInfo.InvariantCulture), 2));
+            xe_inst.SetAttributeValue("y", Math.Round(float.Parse(xe_pos.Attribute("y").Value, CultureInfo.InvariantCulture), 2));
+            xe_inst.SetAttributeValue("z", Math.Round(float.Parse(xe_pos.Attribute("z").Value, CultureInfo.InvariantCulture), 2));
 
             // Restores the scope entered by ReturnMatchOrMakeNew above; the net scope change of
             // this method is zero.
@@ -377,8 +382,9 @@ namespace SceneXmlCache
 
         /// <summary>
         /// Unlike MakeItem_Base, this never dedupes by name: every container, interior or room
-        /// occurrence gets a fresh Item and ID. Particles are gathered from all descendants before
-        /// the direct children are walked, so their instances sit directly under this node.
+        /// occurrence gets a fresh Item and ID. Particles are gathered from all descendants outside
+        /// nested interiors and rooms before the direct children are walked, so their instances sit
+        /// directly under this node.
         /// </summary>
         static void ProcessBase(XElement xe_input, XElement Parent, string itemClass, ref int ID)
         {
@@ -389,8 +395,7 @@ namespace SceneXmlCache
             xe_currentHierarchy = add_to_heirarchy(itemClass, ID.ToString());
             ID++;
 
-            // Descendants reaches nested rooms too, so a particle inside a room is also recorded
-            // again when that room's own ProcessBase runs.
+            // A particle inside a nested room or interior is left to that one's own ProcessBase.
             checkChildrenForParticles(xe_input);
 
             item_loopChildren(xe_input);
@@ -451,6 +456,8 @@ namespace SceneXmlCache
         {
             IEnumerable<XElement> xe_particles = (from x in xe_input.Descendants("object")
                                                   where x.Attribute("class") != null && x.Attribute("class").Value == "rsn_particle"
+                                                  && !x.Ancestors("object").TakeWhile(a => a != xe_input)
+                                                       .Any(a => (string)a.Attribute("class") == "gtamloroom" || (string)a.Attribute("class") == "gta_milo")
                                                   select x);
             // A LINQ query is never null, so this check always passes; an empty result just skips
             // the loop.
