@@ -167,11 +167,12 @@ namespace SelbeVan
             System.Diagnostics.ProcessStartInfo cmdInfo = new System.Diagnostics.ProcessStartInfo();
             cmdInfo.FileName = @"X:\gta5\tools_ng\bin\rag\ragcmd.exe";
             cmdInfo.Arguments = rag_warp;
-            cmdInfo.RedirectStandardOutput = true;
+            cmdInfo.RedirectStandardOutput = false;
             cmdInfo.UseShellExecute = false;
             cmdInfo.CreateNoWindow = true;
-            // The process is not awaited or disposed; the warp runs after this method returns.
-            System.Diagnostics.Process.Start(cmdInfo);
+            // The process is not awaited, and its output goes to its own hidden console; its handle
+            // is released at once and the warp runs after this method returns.
+            System.Diagnostics.Process.Start(cmdInfo).Dispose();
         }
     }
 

@@ -200,13 +200,14 @@ namespace SelbeVan
                 P4.SyncFile(this.CacheFolder + "IPLGroups.xml");
                 return true;
             }
-            // MakeCache starts the generator without waiting for it. When the user answers Yes,
-            // the caller goes on to load whatever cache files are on disk at that moment.
+            // When the user answers Yes, this waits for the generator to exit, so the caller loads
+            // the cache it wrote. The cache counts as existing only if the Hierarchy file is there.
             MessageBoxResult r = RsMessageBox.Show("Theres no cache for the project : \"" + this.ProjectName + "\".\nWould you like to generate it? (This could take up to 15mins)", "SceneXML Search", MessageBoxButton.YesNo);
             if (r.Equals(MessageBoxResult.Yes))
             {
-                this.MakeCache();
-                return true;
+                using (Process p = this.MakeCache())
+                    p.WaitForExit();
+                return File.Exists(hierarchyFile);
             }
             return false;
         }
@@ -231,20 +232,29 @@ namespace SelbeVan
             // Every folder is overwritten from the clicked item before validation. A project with
             // no Source element therefore sets SourceFolder to null.
             ProjectMenuItem pmi = (sender as ProjectMenuItem);
+            String[] previous = { this.ProjectName, this.CacheFolder, this.DataFolder, this.SourceFolder };
             this.ProjectName = pmi.Header.ToString();
             this.CacheFolder = pmi.Cache;
             this.DataFolder = pmi.Data;
             this.SourceFolder = pmi.Source;
 
-            // The project is marked as set once its cache is loaded, or once the generator has
-            // been started for it. If the user declines to generate a cache, the previous
-            // IsProjectSet and status values stay as they were.
+            // The project is only marked as set after its cache has been loaded. If the user
+            // declines to generate a cache, the previous IsProjectSet and status values stay as
+            // they were.
             if (this.IsXmlValid())
             {
                 this.LoadXMLs();
                 this.IsProjectSet = true;
                 this.StatusProject = "Project: " + this.ProjectName;
                 this.GetCacheDate();
+            }
+            else
+            {
+                // The tree still loaded is the previous project's, so its folders are put back.
+                this.ProjectName = previous[0];
+                this.CacheFolder = previous[1];
+                this.DataFolder = previous[2];
+                this.SourceFolder = previous[3];
             }
         }
 
@@ -253,12 +263,10 @@ namespace SelbeVan
         /// </summary>
         private void GetCacheDate()
         {
-            // The file is loaded again here, separately from Hierarchy. If it is missing, as while
-            // the generator is still writing the cache, or the root has no "date" attribute, the
-            // status shows unknown.
-            String hierarchyFile = this.CacheFolder + "Hierarchy.xml";
-            XDocument xd = File.Exists(hierarchyFile) ? XDocument.Load(hierarchyFile) : null;
-            if (xd != null && xd.Root.Attribute("date") != null)
+            // The file is loaded again here, separately from Hierarchy. If the root has no "date"
+            // attribute, the status shows unknown.
+            XDocument xd = XDocument.Load(this.CacheFolder + "Hierarchy.xml");
+            if (xd.Root.Attribute("date") != null)
             {
                 String cacheAt = xd.Root.Attribute("date").Value;  //Example: 2012 01 09 12 56
                 // The date must match "yyyy MM dd HH mm" exactly, or ParseExact throws.
@@ -298,22 +306,34 @@ namespace SelbeVan
         }
 
         /// <summary>
-        /// Launches the cache generator .exe to generate the cache
+        /// Launches the cache generator .exe to generate the cache, and returns its process (null
+        /// when no project is set)
         /// </summary>
-        internal void MakeCache()
+        internal Process MakeCache()
         {
             if (this.ProjectName != null)
             {
                 Process p = new Process();
                 p.StartInfo.FileName = AppDomain.CurrentDomain.BaseDirectory + "SceneXmlCache.exe";
                 // Spaces in the project name become underscores so it passes as a single argument.
-                // For example, "Big Map" becomes "Big_Map". The folder arguments are not quoted.
-                p.StartInfo.Arguments = this.DataFolder + " " + this.CacheFolder + " " + this.ProjectName.Replace(" ", "_");
+                // For example, "Big Map" becomes "Big_Map". The folders are quoted.
+                p.StartInfo.Arguments = QuoteFolder(this.DataFolder) + " " + QuoteFolder(this.CacheFolder) + " " + this.ProjectName.Replace(" ", "_");
                 // UseShellExecute must be false to launch the executable directly with these
                 // arguments.
                 p.StartInfo.UseShellExecute = false;
                 p.Start();
+                return p;
             }
+            return null;
+        }
+
+        /// <summary>
+        /// Quotes a folder as one argument. A trailing backslash is doubled so that it does not
+        /// escape the closing quote: C:\my cache\ becomes "C:\my cache\\".
+        /// </summary>
+        private static String QuoteFolder(String folder)
+        {
+            return "\"" + folder + (folder.EndsWith("\\") ? "\\" : "") + "\"";
         }
 
         /// <summary>
