@@ -108,7 +108,7 @@ namespace SceneXmlCache
                     // Replace strips SourceFolder anywhere in the path. The folder must end in a
                     // separator, as in the test values, or names keep a leading slash.
                     string formattedName = sceneXML.FullName.Replace(SourceFolder, "");
-                    double percentage = Math.Round(((float)fileIndex / (float)fileTotal) * 100,2);
+                    double percentage = Math.Round(((float)fileIndex / fileTotal) * 100,2);
 
                     Console.SetCursorPosition(0, 5);
                     Console.WriteLine("2. Processing : " + formattedName + "                           ");

@@ -27,8 +27,7 @@ namespace SelbeVan
 
         protected override Window CreateMainWindow()
         {
-            MainWindow view = new MainWindow();
-            return view;
+            return new MainWindow();
         }
 
         public override string AuthorEmailAddress

@@ -73,7 +73,7 @@ namespace SelbeVan
             // node as SelectedItem.
             TreeViewItem temp = sender as TreeViewItem;
             if(temp != null)
-                (temp as TreeViewItem).IsSelected = true;
+                temp.IsSelected = true;
             // Marking the event handled stops it from bubbling to parent TreeViewItems, which
             // would otherwise select the outer nodes.
             e.Handled = true;

@@ -67,9 +67,7 @@ namespace SelbeVan
         /// </summary>
         public SceneXmlTreeNode Clone()
         {
-            SceneXmlTreeNode SceneXmlNode = new SceneXmlTreeNode(Name, Type, ID, xElem);
-
-            return SceneXmlNode;
+            return new SceneXmlTreeNode(Name, Type, ID, xElem);
         }
     }
     #endregion
@@ -271,8 +269,7 @@ namespace SelbeVan
                     // An id past the end of the loaded list gives null instead of throwing.
                     if(IndexedItems.SceneXMLs.Count > idx)
                     {
-                        string s = IndexedItems.SceneXMLs[idx];
-                        return s;
+                        return IndexedItems.SceneXMLs[idx];
                     }
                 }
             }
