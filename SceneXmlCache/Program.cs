@@ -88,11 +88,11 @@ namespace SceneXmlCache
 
                 int fileIndex = 1;
                 int fileTotal = sceneXMLs.Length;
-                string ym = DateTime.Now.ToString("yyyy MM dd HH mm");
+                string date = DateTime.Now.ToString("yyyy MM dd HH mm");
                 xDoc_SceneXmls = new XDocument(new XElement("SceneXmls"));
                 xDoc_Hierarchy = new XDocument(new XElement("Project",
                                                 new XAttribute("name", ProjectName),
-                                                new XAttribute("date", ym)));
+                                                new XAttribute("date", date)));
                 xDoc_Containers = new XDocument(new XElement("Containers"));
                 xDoc_RsRefs = new XDocument(new XElement("RsRefs"));
                 xDoc_Meshs = new XDocument(new XElement("Meshs"));

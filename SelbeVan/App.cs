@@ -84,30 +84,30 @@ namespace SelbeVan
         {
             // Pack URI base for images built into this assembly; the file name is appended per
             // node type.
-            string up = "pack://application:,,,/SelbeVan;component/Resources/";
+            string packUri = "pack://application:,,,/SelbeVan;component/Resources/";
             nodeTypes type = (nodeTypes)value;
             switch (type)
             {
                 case (nodeTypes.Project):
-                    return up + "CubeGrey16.png";
+                    return packUri + "CubeGrey16.png";
                 case (nodeTypes.SceneXML):
-                    return up + "Document16.png";
+                    return packUri + "Document16.png";
                 case (nodeTypes.RsRef):
-                    return up + "CubeGreen16.png";
+                    return packUri + "CubeGreen16.png";
                 case (nodeTypes.Instance):
-                    return up + "Axis16.png";
+                    return packUri + "Axis16.png";
                 case (nodeTypes.Container):
-                    return up + "CubeYellow16.png";
+                    return packUri + "CubeYellow16.png";
                 case (nodeTypes.Milo):
-                    return up + "CubeBlue16.png";
+                    return packUri + "CubeBlue16.png";
                 case (nodeTypes.MiloRoom):
-                    return up + "CubeGrey16.png";
+                    return packUri + "CubeGrey16.png";
                 case (nodeTypes.IPLGroup):
-                    return up + "Icon_bracket.png";
+                    return packUri + "Icon_bracket.png";
                 case (nodeTypes.Particle):
-                    return up + "Particle16.png";
+                    return packUri + "Particle16.png";
                 case (nodeTypes.Mesh):
-                    return up + "CubeBlue16.png";
+                    return packUri + "CubeBlue16.png";
                 // Unlisted node types, such as Instance's siblings added later, get an empty
                 // source and show no icon.
                 default:

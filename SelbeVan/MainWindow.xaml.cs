@@ -71,9 +71,9 @@ namespace SelbeVan
         {
             // The item is selected on press so that the right-button-up handler sees the clicked
             // node as SelectedItem.
-            TreeViewItem temp = sender as TreeViewItem;
-            if(temp != null)
-                temp.IsSelected = true;
+            TreeViewItem item = sender as TreeViewItem;
+            if(item != null)
+                item.IsSelected = true;
             // Marking the event handled stops it from bubbling to parent TreeViewItems, which
             // would otherwise select the outer nodes.
             e.Handled = true;
